@@ -221,38 +221,49 @@ namespace PreviousSetupValidation
 
 			// The 32-bit registry view is opened explicitly, so on a 64-bit system the classes
 			// registered under the redirected 32-bit hive are the ones read.
-			IRegistryKey clsidKey = Registry.OpenBaseKey( RegistryHive.ClassesRoot, RegistryView.Registry32 )
-											.OpenSubKey( "CLSID" );
-
-			// scan all class id's
-			// if "implemented categories" subkey exists
-			//    scan all implemented categories for FDT prefix and the corresponding FDT_xxx enum entry
-			//    if "progid" subkey exists determine the registryskey of this subkey
-			//       determine the progid value
-
-			string[] clsids = clsidKey.GetSubKeyNames();
-
-			foreach ( var clsid in clsids )
+			using ( IRegistryKey baseKey = Registry.OpenBaseKey( RegistryHive.ClassesRoot, RegistryView.Registry32 ) )
+			using ( IRegistryKey clsidKey = baseKey.OpenSubKey( "CLSID" ) )
 			{
-				IRegistryKey clsidSubKey = clsidKey.OpenSubKey( clsid );
+				// scan all class id's
+				// if "implemented categories" subkey exists
+				//    scan all implemented categories for FDT prefix and the corresponding FDT_xxx enum entry
+				//    if "progid" subkey exists determine the registryskey of this subkey
+				//       determine the progid value
 
-				Dictionary<string, string> lowerToOriginalNameMap = new Dictionary<string, string>();
+				string[] clsids = clsidKey.GetSubKeyNames();
 
-				string[] subkeys = clsidSubKey.GetSubKeyNames();
-
-				foreach ( var subkey in subkeys )
+				foreach ( var clsid in clsids )
 				{
-					// Registry key names are case-insensitive, so they are lower-cased for lookup
-					// while the original spelling is kept for reopening. Two names that differ
-					// only in case would make Add throw.
-					lowerToOriginalNameMap.Add( subkey.ToLowerInvariant(), subkey );
-				}
+					// A class key that can't be read, or that vanished since the names were listed,
+					// is logged and skipped, so the DTMs found in the other keys still count.
+					try
+					{
+						using ( IRegistryKey clsidSubKey = clsidKey.OpenSubKey( clsid ) )
+						{
+							Dictionary<string, string> lowerToOriginalNameMap = new Dictionary<string, string>();
 
-				// Only classes that have both an implemented-categories key and a ProgID key are
-				// inspected.
-				if ( lowerToOriginalNameMap.ContainsKey( keyCategories ) && lowerToOriginalNameMap.ContainsKey( keyProgID ) )
-				{
-					HandleFdtSubKey( clsidSubKey, foundDtms, lowerToOriginalNameMap );
+							string[] subkeys = clsidSubKey.GetSubKeyNames();
+
+							foreach ( var subkey in subkeys )
+							{
+								// Registry key names are case-insensitive, so they are lower-cased for lookup
+								// while the original spelling is kept for reopening. Two names that differ
+								// only in case would make Add throw.
+								lowerToOriginalNameMap.Add( subkey.ToLowerInvariant(), subkey );
+							}
+
+							// Only classes that have both an implemented-categories key and a ProgID key are
+							// inspected.
+							if ( lowerToOriginalNameMap.ContainsKey( keyCategories ) && lowerToOriginalNameMap.ContainsKey( keyProgID ) )
+							{
+								HandleFdtSubKey( clsidSubKey, foundDtms, lowerToOriginalNameMap );
+							}
+						}
+					}
+					catch ( Exception ex )
+					{
+						Log( "DTM Scanner: Error while scanning " + clsid + ": " + ex.Message );
+					}
 				}
 			}
 
@@ -268,21 +279,26 @@ namespace PreviousSetupValidation
 
 			// Where is lazy: AddCatId runs only when the sequence is enumerated by the loop below.
 			// Without the loop, no category would be recorded.
-			IEnumerable<string> impCategories =
-				subkey.OpenSubKey( contentNames[keyCategories] )
-					  .GetSubKeyNames()
-					  .Where( ( x ) => { return dtmInfo.AddCatId( x ); } );
-
-			foreach ( var impCategory in impCategories )
+			using ( IRegistryKey categoriesKey = subkey.OpenSubKey( contentNames[keyCategories] ) )
 			{
-				foundFDTCategory = true;
+				IEnumerable<string> impCategories =
+					categoriesKey.GetSubKeyNames()
+								 .Where( ( x ) => { return dtmInfo.AddCatId( x ); } );
+
+				foreach ( var impCategory in impCategories )
+				{
+					foundFDTCategory = true;
+				}
 			}
 
 			if ( foundFDTCategory )
 			{
-				// GetValue(null) reads the key's default value, which holds the ProgID string.
-				object progIdValue = subkey.OpenSubKey( contentNames[keyProgID] ).GetValue( null );
-				dtmInfo.ProgId = progIdValue != null ? progIdValue.ToString() : string.Empty;
+				using ( IRegistryKey progIdKey = subkey.OpenSubKey( contentNames[keyProgID] ) )
+				{
+					// GetValue(null) reads the key's default value, which holds the ProgID string.
+					object progIdValue = progIdKey.GetValue( null );
+					dtmInfo.ProgId = progIdValue != null ? progIdValue.ToString() : string.Empty;
+				}
 
 				if ( !dtmInfo.ProgId.Equals( string.Empty ) && IsKnownProgId( dtmInfo.ProgId ) )
 				{

@@ -1,5 +1,6 @@
 // Replacement for the DotNetWindowsRegistry package, which NuGet does not serve: the registry
 // abstraction the plug-in reads, handed on to Microsoft.Win32 (under Mono, its registry store).
+using System;
 using Microsoft.Win32;
 
 namespace DotNetWindowsRegistry
@@ -13,9 +14,9 @@ namespace DotNetWindowsRegistry
 	}
 
 	/// <summary>
-	/// One registry key; a missing subkey gives null.
+	/// One registry key; a missing subkey gives null. Disposing it closes the key.
 	/// </summary>
-	public interface IRegistryKey
+	public interface IRegistryKey : IDisposable
 	{
 		IRegistryKey OpenSubKey( string name );
 
@@ -61,6 +62,11 @@ namespace DotNetWindowsRegistry
 		public object GetValue( string name )
 		{
 			return key.GetValue( name );
+		}
+
+		public void Dispose()
+		{
+			key.Dispose();
 		}
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using System.Linq;
+using DotNetWindowsRegistry;
 using Microsoft.Win32;
 using PreviousSetupValidation;
 using PreviousSetupValidation.FDT;
@@ -47,12 +49,65 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Imports the item through MEF, executes it and returns its log.
+		/// The machine's registry, counting the keys left open; CLSID also lists a class key that
+		/// is not there, as one that vanished while the scan ran.
 		/// </summary>
-		private string Execute()
+		private class TrackedKey : IRegistry, IRegistryKey
+		{
+			public static int Open;
+
+			private readonly IRegistryKey key;
+
+			private readonly string name;
+
+			public TrackedKey( IRegistryKey key = null, string name = null )
+			{
+				this.key = key;
+				this.name = name;
+				if ( key != null )
+				{
+					Open++;
+				}
+			}
+
+			public IRegistryKey OpenBaseKey( RegistryHive hive, RegistryView view )
+			{
+				return new TrackedKey( new WindowsRegistry().OpenBaseKey( hive, view ) );
+			}
+
+			public IRegistryKey OpenSubKey( string subName )
+			{
+				IRegistryKey subKey = key.OpenSubKey( subName );
+				return subKey != null ? new TrackedKey( subKey, subName ) : null;
+			}
+
+			public string[] GetSubKeyNames()
+			{
+				string[] names = key.GetSubKeyNames();
+				return name == "CLSID" ? names.Concat( new[] { "{00000000-0000-0000-0000-0000000000FF}" } ).ToArray() : names;
+			}
+
+			public object GetValue( string valueName )
+			{
+				return key.GetValue( valueName );
+			}
+
+			public void Dispose()
+			{
+				Open--;
+				key.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Imports the item through MEF, executes it over the registry given (else the machine's)
+		/// and returns its log.
+		/// </summary>
+		private string Execute( IRegistry registry = null )
 		{
 			item = new CompositionContainer( new AssemblyCatalog( typeof( DtmCatalogOverload ).Assembly ) )
 				.GetExportedValue<ISystemValidationItem>();
+			( (PreviousSetupValidation.PreviousSetupValidation)item ).Registry = registry;
 			item.Model = new ValidationModel();
 			item.Completed += ( s ) => state = s;
 			TextWriter console = Console.Out;
@@ -77,6 +132,17 @@ namespace Tests
 
 			Assert.Contains( "PreviousSetupValidation: 2 DTM(s) found, migration is necessary.", Execute() );
 			Assert.Equal( ValidationState.Required, state );
+		}
+
+		[Fact]
+		public void VanishedClassKeyIsSkippedAndEveryKeyClosed()
+		{
+			RegisterClass( "{00000000-0000-0000-0000-000000000001}", FdtDtm, "EH.Levelflex" );
+			TrackedKey.Open = 0;
+
+			Assert.Contains( "PreviousSetupValidation: 1 DTM(s) found, migration is necessary.", Execute( new TrackedKey() ) );
+			Assert.Equal( ValidationState.Required, state );
+			Assert.Equal( 0, TrackedKey.Open );
 		}
 
 		[Fact]
